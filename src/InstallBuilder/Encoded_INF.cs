@@ -244,6 +244,8 @@ namespace NorvaVia.InstallBuilder
 						// throws.
 						for (Int32 j = 0; j < rke.Value_Multi_String.Length;j++)
 							FileTools.WriteString(writer,rke.Value_Multi_String[j]);
+						// The empty string that ends the list, as ReadRegKeys expects.
+						writer.Write('\0');
 						break;
 					}
 					case 0x00000001:

@@ -427,7 +427,7 @@ namespace NorvaVia.InstallBuilder
 					byte[] Value_Binary = new byte[1];
 					switch (ValueType)
 					{
-						case (int) KeyDataType.DWORD: //DWORD
+						case (int) KeyDataType._dword: //DWORD
 						// Throws when ValueData isn't a valid integer.
 						Value_DWORD = Convert.ToInt32(ValueData);
 							break;
@@ -435,7 +435,7 @@ namespace NorvaVia.InstallBuilder
 						// the KeyDataType values change, these cases stop matching.
 						case 0: //String
 							break;
-						case (int) KeyDataType.MULTISTRING: //Multi_String
+						case (int) KeyDataType._multistring: //Multi_String
 							Value_Multi_String = FileTools.String2MultiString(ValueData);
 							break;
 						case 1: //Binary
@@ -464,16 +464,16 @@ namespace NorvaVia.InstallBuilder
 				string ValueData;
 				switch (Item.KeyDataType)
 				{
-					case (int) KeyDataType.DWORD:
+					case (int) KeyDataType._dword:
 						ValueData = Convert.ToString(Item.Value_DWORD);
 						break;
-					case (int) KeyDataType.STRING:
+					case (int) KeyDataType._string:
 						ValueData = Item.Value_String;
 						break;
-					case (int) KeyDataType.MULTISTRING:
+					case (int) KeyDataType._multistring:
 						ValueData = FileTools.MultiString2String(Item.Value_Multi_String);
 						break;
-					case (int) KeyDataType.BINARY:
+					case (int) KeyDataType._binary:
 						ValueData = "";
 						foreach(byte bytevalue in Item.Value_Binary)
 						{

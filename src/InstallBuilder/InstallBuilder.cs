@@ -392,7 +392,7 @@ namespace NorvaVia.InstallBuilder
 			HiveID = HID;
 			KeyName = keyname;
 			Value_DWORD = value;
-			KeyDataType = (int)RegistryDataType.DWORD;
+			KeyDataType = (int)RegistryDataType.TYPE_DWORD;
 		}
 
 		public RegKeyEntry(short ID, short HID, string keyname, string value) : base()
@@ -401,7 +401,7 @@ namespace NorvaVia.InstallBuilder
 			HiveID = HID;
 			KeyName = keyname;
 			Value_String = value;
-			KeyDataType = (int)RegistryDataType.SZ;
+			KeyDataType = (int)RegistryDataType.TYPE_SZ;
 		}
 
 		public RegKeyEntry(short ID, short HID, string keyname, string[] value) : base()
@@ -410,7 +410,7 @@ namespace NorvaVia.InstallBuilder
 			HiveID = HID;
 			KeyName = keyname;
 			Value_Multi_String = value;
-			KeyDataType = (int)RegistryDataType.MULTI_SZ;
+			KeyDataType = (int)RegistryDataType.TYPE_MULTI_SZ;
 		}
 
 		public RegKeyEntry(short ID, short HID, string keyname, byte[] value) : base()
@@ -419,7 +419,7 @@ namespace NorvaVia.InstallBuilder
 			HiveID = HID;
 			KeyName = keyname;
 			Value_Binary = value;
-			KeyDataType = (int)RegistryDataType.BINARY;
+			KeyDataType = (int)RegistryDataType.TYPE_BINARY;
 		}
 
 		public override short MinLength()
@@ -429,21 +429,21 @@ namespace NorvaVia.InstallBuilder
 			ValueLength = (short)(KeyName.Length+1);
 			switch (KeyDataType)
 			{
-				case (int)RegistryDataType.DWORD:
+				case (int)RegistryDataType.TYPE_DWORD:
 					ValueLength = (short)(ValueLength + 4);
 					break;
-				case (int)RegistryDataType.SZ:
+				case (int)RegistryDataType.TYPE_SZ:
 					ValueLength = (short)(ValueLength + Value_String.Length + 1);
 					break;
-				case (int)RegistryDataType.MULTI_SZ:
+				case (int)RegistryDataType.TYPE_MULTI_SZ:
 					for (short i=0; i<Value_Multi_String.Length; i++)
 					{
-						// Each string counts its own NUL; no extra terminator is added for the
-						// list.
+						// Each string counts its own NUL, and one more NUL ends the list.
 						ValueLength = (short)(ValueLength + Value_Multi_String[i].Length+1);
 					}
+					ValueLength = (short)(ValueLength + 1);
 					break;
-				case (int)RegistryDataType.BINARY:
+				case (int)RegistryDataType.TYPE_BINARY:
 					ValueLength = (short)(ValueLength + Value_Binary.Length);
 					break;
 			}
@@ -456,13 +456,13 @@ namespace NorvaVia.InstallBuilder
 			{
 				switch (KeyDataType)
 				{
-					case (int)RegistryDataType.DWORD:
+					case (int)RegistryDataType.TYPE_DWORD:
 						return Convert.ToString(Value_DWORD);
-					case (int)RegistryDataType.SZ:
+					case (int)RegistryDataType.TYPE_SZ:
 						return Value_String;
-					case (int)RegistryDataType.MULTI_SZ:
+					case (int)RegistryDataType.TYPE_MULTI_SZ:
 						return FileTools.StringArray2String(Value_Multi_String);
-					case (int)RegistryDataType.BINARY:
+					case (int)RegistryDataType.TYPE_BINARY:
 						return FileTools.ByteArray2String(Value_Binary);
 				}
 				return "";

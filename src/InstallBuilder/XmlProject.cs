@@ -167,10 +167,10 @@ namespace NorvaVia.InstallBuilder
 					RegKeyEntry key = Data.RegKeys.RegKey((Int16) j);
 					switch (key.KeyDataType)
 					{
-						case (int) KeyDataType.DWORD: 
+						case (int) KeyDataType._dword: 
 							WriteParam(writer,key.KeyName,Convert.ToString(key.Value_DWORD),"datatype","integer");
 							break;
-						case (int) KeyDataType.STRING: 
+						case (int) KeyDataType._string: 
 							// Only a string that equals %InstallDir% exactly, ignoring case, gets
 							// the install translation.
 							if (key.Value_String.ToLower()=="%installdir%")
@@ -178,11 +178,11 @@ namespace NorvaVia.InstallBuilder
 							else
 								WriteParam(writer,key.KeyName,key.Value_String,"datatype","string");
 							break;
-						case (int) KeyDataType.MULTISTRING: 
+						case (int) KeyDataType._multistring: 
 							string MultiString = FileTools.MultiString2String(key.Value_Multi_String);						
 							WriteParam(writer,key.KeyName,MultiString,"datatype","multiplestring");
 							break;
-						case (int) KeyDataType.BINARY:
+						case (int) KeyDataType._binary:
 							// The XML holds binary values as Base64, while the text format uses
 							// hex.
 							string BinaryData = Convert.ToBase64String(key.Value_Binary);
