@@ -152,7 +152,7 @@ namespace NorvaVia.InstallBuilder
 			if (BaseDir!=null)
 				AppDirectory = DirEntry.DecodeDirectory2(BaseDir.Value,Data.InstallDir);
 			else 
-				AppDirectory = @"{pf}\" + Data.AppName;
+				AppDirectory = @"{pf}\" + Data.AppName.Value;
 			
 			writer.WriteLine(string.Format("DefaultDirName={0}",AppDirectory));
 			writer.WriteLine("");
@@ -252,7 +252,7 @@ namespace NorvaVia.InstallBuilder
 							}
 		
 							//create File Entry
-							Data.Files.AddFile(destdir,ref DestNameOverride,source,fileflags);	
+							Data.Files.AddFile(destdir,ref DestNameOverride,fileinfo.FullName,fileflags);	
 
 							if (destfile!="")
 							{	
@@ -335,7 +335,8 @@ namespace NorvaVia.InstallBuilder
 						// needed to match the key form that File(string) looks up.
 						dirname = DirEntry.EncodeDirectory(Filename,Data.InstallDir);
 						dirname = DirEntry.EncodeDirectory(dirname,Data.InstallDir);
-						short fileid = Data.Files.File(dirname).FileID;
+						FileEntry target = Data.Files.File(dirname);
+						short fileid = (target != null) ? target.FileID : (short)0;
 						// A FileID of 0 means the target isn't in [Files], so [Files] has to be
 						// parsed before [Icons].
 						if (fileid!=0)
@@ -471,7 +472,7 @@ namespace NorvaVia.InstallBuilder
 						ValueData = Item.Value_String;
 						break;
 					case (int) KeyDataType._multistring:
-						ValueData = FileTools.MultiString2String(Item.Value_Multi_String);
+						ValueData = FileTools.StringArray2String(Item.Value_Multi_String);
 						break;
 					case (int) KeyDataType._binary:
 						ValueData = "";

@@ -708,7 +708,7 @@ namespace NorvaVia.InstallBuilder
             string v = value.ToUpper();
             if (v == "DWORD") return (int)RegistryDataType.TYPE_DWORD;
             if (v == "STRING") return (int)RegistryDataType.TYPE_SZ;
-            if (v == "MULTI_SZ" || v == "MULTIPLESTRING") return (int)RegistryDataType.TYPE_MULTI_SZ;
+            if (v == "MULTI_SZ" || v == "MULTIPLESTRING" || v == "MULTISTRING") return (int)RegistryDataType.TYPE_MULTI_SZ;
             if (v == "BINARY") return (int)RegistryDataType.TYPE_BINARY;
             // Unlike the other converters, an unknown type is rejected instead of defaulted.
             throw new FormatException(value + " is not a valid data type. (dword, string, multiplestring and binary)");
@@ -736,7 +736,7 @@ namespace NorvaVia.InstallBuilder
         /// </summary>
         public static string ExtractFileName(string filepath)
         {
-            int p = filepath.LastIndexOf("\\");
+            int p = filepath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
             // p can never equal Length, so a trailing backslash yields "".
             if (p == -1 || p == filepath.Length) return filepath;
             return filepath.Substring(p + 1);
@@ -747,7 +747,7 @@ namespace NorvaVia.InstallBuilder
         /// </summary>
         public static string ExtractFilePath(string filepath)
         {
-            int p = filepath.LastIndexOf("\\");
+            int p = filepath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
             if (p == -1 || p == filepath.Length) return "";
             return filepath.Substring(0, p);
         }
