@@ -98,13 +98,12 @@ namespace NorvaVia.InstallBuilder
 				string PathName = Data.Strings.ParseString(dir.Value).Replace(Data.InstallDir,"%InstallDir%");
 				//start directory
 				WriteElement(writer,"characteristic",new string[]{"type","translation"},new string[]{PathName,"install"},false);
+				// One MakeDir element for each directory.
+				WriteElement(writer,"characteristic",new string[]{"type"},new string[]{"MakeDir"},true);
 
 				for (int j = 0; j < Data.Files.Count; j++)
 				{
 					FileEntry file = Data.Files.File((Int16) j);
-					// A MakeDir element is written for every file, not only for files in this
-					// directory.
-					WriteElement(writer,"characteristic",new string[]{"type"},new string[]{"MakeDir"},true);
 					if (file.DirID==dir.DirID)
 					{
 						WriteElement(writer,"characteristic",new string[]{"type","translation"},new string[]{file.Value,"install"},false);
@@ -117,11 +116,9 @@ namespace NorvaVia.InstallBuilder
 						if (file.IsSelfRegister) WriteParam(writer,"SelfRegister");
 
 						writer.WriteEndElement();	//end Extract
+						// Closes the file's translation element.
+						writer.WriteEndElement();
 					}
-				
-				// Closes either the file's translation element or, when the file is in another
-				// directory, the enclosing directory element. The nesting depends on this.
-				writer.WriteEndElement();
 				}
 				writer.WriteEndElement();
 			}
@@ -165,6 +162,8 @@ namespace NorvaVia.InstallBuilder
 				for (int j = 0; j < Data.RegKeys.Count; j++)
 				{
 					RegKeyEntry key = Data.RegKeys.RegKey((Int16) j);
+					// Each key lists only its own values.
+					if (key.HiveID != hive.HiveID) continue;
 					switch (key.KeyDataType)
 					{
 						case (int) KeyDataType._dword: 
