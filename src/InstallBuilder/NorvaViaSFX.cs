@@ -758,18 +758,16 @@ namespace NorvaVia.InstallBuilder
         public static string Appendslash(string filepath)
         {
             if (filepath == "") return "";
-            if (filepath[filepath.Length - 1] == '\\') return filepath;
-            return filepath + '\\';
+            if (filepath[filepath.Length - 1] == Path.DirectorySeparatorChar) return filepath;
+            return filepath + Path.DirectorySeparatorChar;
         }
 
         public static string AppPath
         {
             get
             {
-                string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-                // CodeBase is a file URI. After GetDirectoryName it starts with "file:\", which
-                // this strips to leave a plain folder path.
-                path = path.Replace("file:\\", "");
+                // CodeBase is a file URI; its local path is a plain folder path on any system.
+                string path = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
                 return Appendslash(path);
             }
         }
