@@ -86,8 +86,8 @@ namespace NorvaVia.ThemeBuilder
 			Bitmap returner = new Bitmap(FullSize().Width,FullSize().Height);
 
 			string fileAssy = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
-			string loc = Path.GetDirectoryName(fileAssy)+@"\";
-			string target = loc+@"Data\";
+			string loc = Path.GetDirectoryName(fileAssy);
+			string target = Path.Combine(loc,"Data")+Path.DirectorySeparatorChar;
 
 			Bitmap flag = new Bitmap(target+"Flag.png"); flag.MakeTransparent(Color.Black);
 			Bitmap critialIcon = new Bitmap(target+"Critial.png"); critialIcon.MakeTransparent(Color.Black);

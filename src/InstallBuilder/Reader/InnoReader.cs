@@ -325,10 +325,9 @@ namespace NorvaVia.InstallBuilder.Reader
 		public void SetThemeData(ThemeData data)
 		{
 			string tdy = NorvaVia.ThemeBuilder.ThemeData.tdywater;
-			// Only the entry at {app}\ is updated here, while ThemeData looks for the image under
-			// %CE2%.
-			if (InstallData.Data.Files.File("{app}\\"+tdy) != null)
-				InstallData.Data.Files.File("{app}\\"+tdy).SourcePath = data.backGroundBitmap;
+			// The entry in {win} (%CE2%) is updated, the one that ThemeData read.
+			if (InstallData.Data.Files.File("{win}\\"+tdy) != null)
+				InstallData.Data.Files.File("{win}\\"+tdy).SourcePath = data.backGroundBitmap;
 			for (short i=0; i<InstallData.Data.RegKeys.Count; i++)
 			{
 				RegKeyEntry CurKeys = InstallData.Data.RegKeys.RegKey(i);
