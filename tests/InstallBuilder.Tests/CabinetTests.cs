@@ -13,8 +13,7 @@ namespace NorvaVia.InstallBuilder.Tests
 		{
 			using (Scratch s = new Scratch())
 			{
-				InnoReader reader = new InnoReader(s.DemoScript());
-				reader.Read();
+				InnoReader reader = s.ReadDemo();
 				string staging = s.Path2("staging");
 				Directory.CreateDirectory(staging);
 				reader.CopyTempFiles(staging);
@@ -37,8 +36,7 @@ namespace NorvaVia.InstallBuilder.Tests
 		{
 			using (Scratch s = new Scratch())
 			{
-				InnoReader reader = new InnoReader(s.DemoScript());
-				reader.Read();
+				InnoReader reader = s.ReadDemo();
 				reader.WriteIni(s.Dir + Path.DirectorySeparatorChar, s.Path2("demo.cab"), reader.Description);
 				string ini = File.ReadAllText(s.Path2("Setup.ini"));
 				Assert.Contains("Component=NorvaVia Demo", ini);

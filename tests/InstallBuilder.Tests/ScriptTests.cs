@@ -37,8 +37,7 @@ namespace NorvaVia.InstallBuilder.Tests
 		{
 			using (Scratch s = new Scratch())
 			{
-				InnoReader reader = new InnoReader(s.DemoScript());
-				reader.Read();
+				InnoReader reader = s.ReadDemo();
 				reader.WriteInno(s.Path2("written.iss"));
 				string written = File.ReadAllText(s.Path2("written.iss"));
 				Assert.Contains("Source: \"" + Path.Combine(s.Dir, "data", "b.dll") + "\"; DestDir: \"{app}\"", written);

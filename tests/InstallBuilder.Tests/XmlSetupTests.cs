@@ -11,8 +11,7 @@ namespace NorvaVia.InstallBuilder.Tests
 		{
 			using (Scratch s = new Scratch())
 			{
-				InnoReader reader = new InnoReader(s.DemoScript());
-				reader.Read();
+				InnoReader reader = s.ReadDemo();
 				reader.WriteXML(s.Path2("_setup.xml"));
 				XmlDocument doc = new XmlDocument();
 				doc.Load(s.Path2("_setup.xml"));

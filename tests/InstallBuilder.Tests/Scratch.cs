@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using NorvaVia.InstallBuilder.Reader;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -58,6 +59,14 @@ namespace NorvaVia.InstallBuilder.Tests
 				"Root: HKLM; Subkey: \"Software\\Demo\"; ValueType: binary; ValueName: Blob; ValueData: \"0AFF10\"\r\n" +
 				"Root: HKLM; Subkey: \"Software\\Demo\"; ValueType: multistring; ValueName: List; ValueData: \"one,two\"\r\n" +
 				extra);
+		}
+
+		/// <summary>A reader that has read the demo script.</summary>
+		public InnoReader ReadDemo()
+		{
+			InnoReader reader = new InnoReader(DemoScript());
+			reader.Read();
+			return reader;
 		}
 
 		/// <summary>The debug output so far, then clears it.</summary>
