@@ -34,24 +34,26 @@ namespace NorvaVia.Example
 		static void BuildCabinet(string script, string output)
 		{
 			string name = Path.GetFileNameWithoutExtension(script);
+			string setup = name + ".000";
+			string cab = name + ".cab";
 			string staging = Path.Combine(output, "staging");
 			Directory.CreateDirectory(staging);
 
 			InnoReader reader = new InnoReader(script);
 			reader.Read();
-			reader.Write(Path.Combine(staging, name + ".000"));
+			reader.Write(Path.Combine(staging, setup));
 			reader.WriteXML(Path.Combine(staging, "_setup.xml"));
 			reader.CopyTempFiles(staging);
-			reader.CreateCab(staging, name + ".000", "_setup.xml", Path.Combine(output, name + ".cab"));
+			reader.CreateCab(staging, setup, "_setup.xml", Path.Combine(output, cab));
 			// The encoded setup file is kept beside the cabinet, for the describe use.
-			File.Copy(Path.Combine(staging, name + ".000"), Path.Combine(output, name + ".000"), true);
-			reader.DelTempFiles(staging, name + ".000", "_setup.xml");
+			File.Copy(Path.Combine(staging, setup), Path.Combine(output, setup), true);
+			reader.DelTempFiles(staging, setup, "_setup.xml");
 			Directory.Delete(staging);
 
-			reader.WriteIni(output + Path.DirectorySeparatorChar, name + ".cab", reader.Description);
-			reader.WriteBatch(Path.Combine(output, name + ".bat"), name + ".000", name + ".cab");
+			reader.WriteIni(output + Path.DirectorySeparatorChar, cab, reader.Description);
+			reader.WriteBatch(Path.Combine(output, name + ".bat"), setup, cab);
 			reader.WriteInno(Path.Combine(output, name + ".inno"));
-			Console.WriteLine("Wrote " + name + ".cab, " + name + ".000, Setup.ini, " + name + ".bat and " + name + ".inno into " + output);
+			Console.WriteLine("Wrote " + cab + ", " + setup + ", Setup.ini, " + name + ".bat and " + name + ".inno into " + output);
 		}
 
 		static void Describe(string setup, string converted)

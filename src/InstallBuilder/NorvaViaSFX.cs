@@ -731,12 +731,15 @@ namespace NorvaVia.InstallBuilder
             return String.Format("{0,6:000000}~1.{1,3:000}", a, FileNumber).Replace(" ", "0");
         }
 
+        // Local paths split at this machine's separator, script paths at the backslash.
+        static readonly char[] PathSeparators = { '\\', Path.DirectorySeparatorChar };
+
         /// <summary>
         /// Extracts filename without preceeding slash
         /// </summary>
         public static string ExtractFileName(string filepath)
         {
-            int p = filepath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
+            int p = filepath.LastIndexOfAny(PathSeparators);
             // p can never equal Length, so a trailing backslash yields "".
             if (p == -1 || p == filepath.Length) return filepath;
             return filepath.Substring(p + 1);
@@ -747,7 +750,7 @@ namespace NorvaVia.InstallBuilder
         /// </summary>
         public static string ExtractFilePath(string filepath)
         {
-            int p = filepath.LastIndexOfAny(new char[] { '\\', Path.DirectorySeparatorChar });
+            int p = filepath.LastIndexOfAny(PathSeparators);
             if (p == -1 || p == filepath.Length) return "";
             return filepath.Substring(0, p);
         }

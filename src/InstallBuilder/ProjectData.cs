@@ -60,13 +60,13 @@ namespace NorvaVia.InstallBuilder
 			set
 			{
 				StringEntry entry = Strings.ID(1);
-				if (entry != null)
+				if (entry == null)
 				{
-					entry.Value = DirEntry.EncodeDirectory(value);
-					return;
+					entry = new StringEntry(1, "");
+					Strings.Add(entry);
+					Strings.EntriesCount++;
 				}
-				Strings.Add(new StringEntry(1, DirEntry.EncodeDirectory(value)));
-				Strings.EntriesCount++;
+				entry.Value = DirEntry.EncodeDirectory(value);
 			}
 		}
 	}
