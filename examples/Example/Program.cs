@@ -18,7 +18,7 @@ namespace NorvaVia.Example
 			if (args.Length == 3 && args[0] == "cab")
 				BuildCabinet(args[1], args[2]);
 			else if (args.Length == 3 && args[0] == "describe")
-				Describe(args[1], args[2]);
+				return Describe(args[1], args[2]);
 			else if (args.Length == 4 && args[0] == "preview")
 				Preview(args[1], (DisplayMode)Enum.Parse(typeof(DisplayMode), args[2]), args[3]);
 			else
@@ -56,13 +56,18 @@ namespace NorvaVia.Example
 			Console.WriteLine("Wrote " + cab + ", " + setup + ", Setup.ini, " + name + ".bat and " + name + ".inno into " + output);
 		}
 
-		static void Describe(string setup, string converted)
+		static int Describe(string setup, string converted)
 		{
 			Trace.Listeners.Add(new ConsoleTraceListener());
 			InfReader reader = new InfReader(setup);
-			reader.Read();
+			if (!reader.Read())
+			{
+				Console.WriteLine(setup + " could not be read as an encoded setup");
+				return 1;
+			}
 			reader.Write(converted);
 			Console.WriteLine("Wrote " + converted + " and " + converted + ".inno");
+			return 0;
 		}
 
 		static void Preview(string script, DisplayMode mode, string png)

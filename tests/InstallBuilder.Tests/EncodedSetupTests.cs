@@ -36,6 +36,10 @@ namespace NorvaVia.InstallBuilder.Tests
 				Assert.Contains("HKLM,Software\\Demo,List = 'one,two'(TYPE_MULTI_SZ)", described);
 				Assert.Contains("InstallDir = %CE1%\\Demo", described);
 				Assert.Contains("[Setup]\r\nAppName=Demo", File.ReadAllText(s.Path2("again.000.inno")));
+
+				// A script is not an encoded setup, and a path with no file reads as nothing.
+				Assert.False(new InfReader(s.Path2("demo.iss")).Read());
+				Assert.False(new InfReader(s.Path2("nothere.000")).Read());
 			}
 		}
 	}

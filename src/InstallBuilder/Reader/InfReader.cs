@@ -35,7 +35,7 @@ namespace NorvaVia.InstallBuilder.Reader
 
 			} catch
 			{
-				return true;
+				return false;
 			}
 		}
 
