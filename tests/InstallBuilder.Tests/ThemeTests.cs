@@ -39,6 +39,7 @@ namespace NorvaVia.InstallBuilder.Tests
 				reader.WriteInno(s.Path2("edited.iss"));
 				string edited = File.ReadAllText(s.Path2("edited.iss"));
 				Assert.Contains("ValueName: 5; ValueData: \"01020300\"", edited);
+				Assert.Contains("ValueName: 20; ValueData: \"01010100\"", edited);
 				Assert.Contains("Source: \"" + s.Path2("water.gif") + "\"; DestDir: \"{win}\"", edited);
 			}
 		}

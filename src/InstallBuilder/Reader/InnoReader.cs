@@ -335,9 +335,11 @@ namespace NorvaVia.InstallBuilder.Reader
 				string HiveValue = InstallData.Data.Strings.ParseString(CurHive.Value);
 				if ((CurHive.HiveRoot == RegistryRoot.HKLM) && (HiveValue.ToLower() == "software\\microsoft\\color"))
 				{
-					// No ValidEntry check is made here; an index outside the themeColors array
-					// throws.
+					// Keys that ValidEntry rejects are skipped and keep their value, as ThemeData()
+					// skips them; an index past the themeColors array throws.
 					int index = Convert.ToInt32(CurKeys.KeyName);
+					if (!NorvaVia.ThemeBuilder.ThemeData.ValidEntry(index))
+						continue;
 					InstallData.Data.RegKeys.RegKey(i).Value_Binary =
 						Tools.Color2Binary(data.themeColors[index]);
 				}
