@@ -224,11 +224,11 @@ namespace NorvaVia.InstallBuilder
 						uint fileflags=0;
 						// Only one overwrite mode is kept, checked in this order. Substring
 						// matching means "nooverwriteifnewer" also contains "nooverwrite", so it
-						// resolves to 0x10.
+						// is checked first.
 						if (flags.IndexOf("noskip")>-1) fileflags = 0x2;
+						else if (flags.IndexOf("nooverwriteifnewer")>-1) fileflags = 0x20000000;
 						else if (flags.IndexOf("nooverwrite")>-1) fileflags = 0x10;
 						else if (flags.IndexOf("overwriteifexists")>-1) fileflags = 0x400;
-						else if (flags.IndexOf("nooverwriteifnewer")>-1) fileflags = 0x20000000;
 						else if (flags.IndexOf("nodatecheck")>-1) fileflags = 0x40000000;
 						// SelfRegister and Shared are added on top of the overwrite mode.
 						if (flags.IndexOf("selfregister")>-1) fileflags += 0x10000000;

@@ -245,10 +245,10 @@ namespace NorvaVia.InstallBuilder
 		{
 			get {
 				uint result = (uint)this.Flags;
-				// The Shared bit is dropped first so the compare tests the 0x10000000 bit; flags
-				// above it other than Shared would also count.
+				// The Shared bit is dropped first, then the 0x10000000 bit alone is tested, so the
+				// overwrite modes above it don't count.
 				if (result >= (uint)FileEntryType.Shared) result = result - (uint)FileEntryType.Shared;
-				if (result >= (uint)FileEntryType.SelfRegister) return true;
+				if ((result & (uint)FileEntryType.SelfRegister) != 0) return true;
 				return false;
 			}
 			set {

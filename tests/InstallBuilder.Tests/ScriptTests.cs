@@ -29,6 +29,14 @@ namespace NorvaVia.InstallBuilder.Tests
 				Assert.Contains("tdywater.gif --> {win} (0)", described);
 				Assert.Contains("startmenu,Demo.lnk = '{pf}\\Demo\\demo.exe'(file)", described);
 				Assert.Contains("HKLM,Software\\Demo,List = 'one,two'(TYPE_MULTI_SZ)", described);
+
+				// An overwrite mode above the SelfRegister bit is neither SelfRegister nor NoOverwrite.
+				string data = s.Path2("data") + "\\";
+				described = Describe(s, s.Write("flags.iss", "[Setup]\r\nDefaultDirName={pf}\\Demo\r\n[Files]\r\n" +
+					"Source: \"" + data + "demo.exe\"; DestDir: \"{app}\"; Flags: nodatecheck\r\n" +
+					"Source: \"" + data + "help.htm\"; DestDir: \"{app}\"; Flags: nooverwriteifnewer\r\n")).Replace("\r", "");
+				Assert.Contains("demo.exe --> {app} (NoDateCheck) \n", described);
+				Assert.Contains("help.htm --> {app} (NoOverwriteIfNewer) \n", described);
 			}
 		}
 
