@@ -229,14 +229,15 @@ namespace NorvaVia.InstallBuilder
 				FileTools.WriteInt16(writer,rke.KeyUnknown);
 				FileTools.WriteInt32(writer,rke.KeyDataType);
 				FileTools.WriteInt16(writer,rke.ValueLength);
-				FileTools.WriteString(writer,rke.KeyName);
+				// Written with its NUL even when empty (the default value), as MinLength counts it.
+				FileTools.WriteString(writer,rke.KeyName+"\0",rke.KeyName.Length+1);
 				switch (rke.KeyDataType)
 				{
 					case 0x00010001:
 						FileTools.WriteInt32(writer,rke.Value_DWORD);
 						break;
 					case 0x00000000:
-						FileTools.WriteString(writer,rke.Value_String);
+						FileTools.WriteString(writer,rke.Value_String+"\0",rke.Value_String.Length+1);
 						break;
 					case 0x00001000:
 					{

@@ -173,9 +173,9 @@ namespace NorvaVia.InstallBuilder
 				{
 					string key = pair[0].Trim().ToLower();
 					string value = pair[1].Trim();
-					// An empty value, such as "Flags:", throws here. A value starting with '"'
+					// An empty value, such as "ValueName:", stays empty. A value starting with '"'
 					// loses its first and last characters, so quotes must be balanced.
-					if (value[0]=='"')
+					if (value.Length>0 && value[0]=='"')
 					{
 						value = value.Substring(1,value.Length-2);
 					}

@@ -12,7 +12,8 @@ namespace NorvaVia.InstallBuilder.Tests
 			"Root: HKCU; Subkey: \"Software\\Demo\"; ValueType: string; ValueName: Path; ValueData: \"{app}\\data\"\r\n" +
 			"Root: HKCU; Subkey: \"Software\\Demo\"; ValueType: dword; ValueName: Count; ValueData: \"42\"\r\n" +
 			"Root: HKLM; Subkey: \"Software\\Demo\"; ValueType: binary; ValueName: Blob; ValueData: \"0AFF10\"\r\n" +
-			"Root: HKLM; Subkey: \"Software\\Demo\"; ValueType: multiplestring; ValueName: List; ValueData: \"one,two\"\r\n";
+			"Root: HKLM; Subkey: \"Software\\Demo\"; ValueType: multiplestring; ValueName: List; ValueData: \"one,two\"\r\n" +
+			"Root: HKCU; Subkey: \"Software\\Demo\"; ValueType: string; ValueName: \"\"; ValueData: \"\"\r\n";
 
 		[Fact]
 		public void EncodedSetupReadsBackAndWritesTheSameBytes()
@@ -35,7 +36,10 @@ namespace NorvaVia.InstallBuilder.Tests
 				Assert.Contains("HKLM,Software\\Demo,Blob = '0AFF10'(TYPE_BINARY)", described);
 				Assert.Contains("HKLM,Software\\Demo,List = 'one,two'(TYPE_MULTI_SZ)", described);
 				Assert.Contains("InstallDir = %CE1%\\Demo", described);
+				Assert.Contains("HKCU,Software\\Demo, = ''(TYPE_SZ)", described);
 				Assert.Contains("[Setup]\r\nAppName=Demo", File.ReadAllText(s.Path2("again.000.inno")));
+				// The default value is written with an empty ValueName, and the script reads back.
+				Assert.True(new InnoReader(s.Path2("again.000.inno")).Read());
 
 				// A script is not an encoded setup, and a path with no file reads as nothing.
 				Assert.False(new InfReader(s.Path2("demo.iss")).Read());
