@@ -102,6 +102,7 @@ namespace NorvaVia.ThemeBuilder
 			if (id < 4) return false;
 			if (id > 16 && id < 25) return false;
 			if (id > 28 && id < 36) return false;
+			if (id > 40) return false;
 			return true;
 		}
 	}

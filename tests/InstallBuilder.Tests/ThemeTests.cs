@@ -16,7 +16,7 @@ namespace NorvaVia.InstallBuilder.Tests
 			return s.Write("theme.iss",
 				"[Setup]\r\nAppName=Night\r\nAuthor=NorvaVia\r\nDefaultDirName={pf}\\Night\r\n" +
 				"[Files]\r\nSource: \"" + Path.Combine(s.Dir, "data", "tdywater.gif") + "\"; DestDir: \"{win}\"\r\n" +
-				"[Registry]\r\n" + string.Format(color, 5, "10203000") + string.Format(color, 8, "40506000") + string.Format(color, 20, "01010100"));
+				"[Registry]\r\n" + string.Format(color, 5, "10203000") + string.Format(color, 8, "40506000") + string.Format(color, 20, "01010100") + string.Format(color, 41, "02020200"));
 		}
 
 		[Fact]
@@ -40,6 +40,7 @@ namespace NorvaVia.InstallBuilder.Tests
 				string edited = File.ReadAllText(s.Path2("edited.iss"));
 				Assert.Contains("ValueName: 5; ValueData: \"01020300\"", edited);
 				Assert.Contains("ValueName: 20; ValueData: \"01010100\"", edited);
+				Assert.Contains("ValueName: 41; ValueData: \"02020200\"", edited);
 				Assert.Contains("Source: \"" + s.Path2("water.gif") + "\"; DestDir: \"{win}\"", edited);
 			}
 		}

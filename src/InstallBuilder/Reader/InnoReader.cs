@@ -336,7 +336,7 @@ namespace NorvaVia.InstallBuilder.Reader
 				if ((CurHive.HiveRoot == RegistryRoot.HKLM) && (HiveValue.ToLower() == "software\\microsoft\\color"))
 				{
 					// Keys that ValidEntry rejects are skipped and keep their value, as ThemeData()
-					// skips them; an index past the themeColors array throws.
+					// skips them.
 					int index = Convert.ToInt32(CurKeys.KeyName);
 					if (!NorvaVia.ThemeBuilder.ThemeData.ValidEntry(index))
 						continue;
