@@ -54,8 +54,7 @@ namespace NorvaVia.InstallBuilder.Tests
 				reader.Read();
 				reader.Write(s.Path2("theme.000"));
 				new InnoReader(s.Path2("theme.iss")).ThemeWriteInno(s.Path2("theme.000"));
-				string extracted = File.ReadAllText(@"c:\temp\theme.inno");
-				File.Delete(@"c:\temp\theme.inno");
+				string extracted = File.ReadAllText(s.Path2("theme.000.inno"));
 				Assert.Contains("AppName=Night", extracted);
 				Assert.Contains("DestDir: \"{win}\"; DestFile:\"tdywater.gif\"", extracted);
 				Assert.Contains("Subkey: \"Software\\Microsoft\\Color\"; ValueType: binary; ValueName: 8; ValueData: \"40506000\"", extracted);

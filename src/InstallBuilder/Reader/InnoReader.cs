@@ -57,18 +57,23 @@ namespace NorvaVia.InstallBuilder.Reader
 			additionalfile = new FileStream(path, FileMode.Open);
 			reader = new BinaryReader(additionalfile, Encoding.ASCII);
 
-			// The encoded setup data replaces InstallData.Data, so a project read earlier keeps
-			// its other settings but loses its sections.
-			inf.Read(reader);
-			InstallData.Data = inf.Data;
+			try
+			{
+				// The encoded setup data replaces InstallData.Data, so a project read earlier keeps
+				// its other settings but loses its sections.
+				inf.Read(reader);
+				InstallData.Data = inf.Data;
+				
+				ThemeData();
+			}
+			finally
+			{
+				reader.Close();
+				additionalfile.Close();	
+			}
 			
-			ThemeData();
-			
-			reader.Close();
-			additionalfile.Close();	
-			
-			// Output goes to a fixed path; the folder must already exist or FileStream throws.
-			additionalfile = new FileStream(@"c:\temp\theme.inno", FileMode.Create);
+			// The script goes beside the encoded setup, with ".inno" added to its name.
+			additionalfile = new FileStream(path + ".inno", FileMode.Create);
 			StreamWriter writer = new StreamWriter(additionalfile, Encoding.ASCII);
 			InstallData.Write(writer);
 			writer.Flush();
