@@ -31,6 +31,8 @@ namespace NorvaVia.InstallBuilder.Tests
 				inf.Write(s.Path2("again.000"));
 
 				Assert.Equal(File.ReadAllBytes(s.Path2("demo.000")), File.ReadAllBytes(s.Path2("again.000")));
+				// Read closed the file, so it can be written again in place.
+				inf.Write(s.Path2("demo.000"));
 				Assert.Contains("HKCU,Software\\Demo,Path = '%InstallDir%\\data'(TYPE_SZ)", described);
 				Assert.Contains("HKCU,Software\\Demo,Count = '42'(TYPE_DWORD)", described);
 				Assert.Contains("HKLM,Software\\Demo,Blob = '0AFF10'(TYPE_BINARY)", described);

@@ -16,10 +16,11 @@ namespace NorvaVia.InstallBuilder.Reader
 
 		public bool Read()
 		{
+			FileStream fs = null;
 			try 
 			{
-				// The stream is not closed in this method.
-				FileStream fs = new FileStream(pPath,FileMode.Open);
+				// The stream is closed in this method, whether the read succeeds or fails.
+				fs = new FileStream(pPath,FileMode.Open);
 				BinaryReader reader = new BinaryReader(fs, Encoding.ASCII);
 				
 				InstallData.Read(reader);
@@ -36,6 +37,9 @@ namespace NorvaVia.InstallBuilder.Reader
 			} catch
 			{
 				return false;
+			} finally
+			{
+				if (fs != null) fs.Close();
 			}
 		}
 
