@@ -189,12 +189,13 @@ namespace NorvaVia.InstallBuilder.Reader
 				("-m NONE n \"{0}\" {1}", 
 					cab, arg);
 			extcab.Start();
-			// The exit code is not checked; only the presence of the cabinet afterwards counts as
-			// success.
+			// Success is a zero exit code and the cabinet present afterwards, so a cabinet left
+			// over from an earlier run doesn't pass when the archiver fails.
 			extcab.WaitForExit();
+			bool failed = extcab.ExitCode != 0;
+			extcab.Close();
 
-			// A cabinet left over from an earlier run also passes this check.
-			if (!File.Exists(cab))
+			if (failed || !File.Exists(cab))
 				throw new FileNotFoundException("Cannot create cabinet properly!");
 		}
 		public void WriteIni(string path, string cab, string description)
