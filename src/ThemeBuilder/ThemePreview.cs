@@ -83,20 +83,20 @@ namespace NorvaVia.ThemeBuilder
 		/// </summary>
 		public Bitmap previewBitmap(bool startMenu)
 		{			
-			Bitmap returner = new Bitmap(FullSize().Width,FullSize().Height);
-
 			string fileAssy = Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName;
 			string loc = Path.GetDirectoryName(fileAssy);
 			string target = Path.Combine(loc,"Data")+Path.DirectorySeparatorChar;
 
-			Bitmap flag = new Bitmap(target+"Flag.png"); flag.MakeTransparent(Color.Black);
-			Bitmap critialIcon = new Bitmap(target+"Critial.png"); critialIcon.MakeTransparent(Color.Black);
-			Bitmap voiceIcon = new Bitmap(target+"Voice.png"); voiceIcon.MakeTransparent(Color.Black);
-			Bitmap dateClock = new Bitmap(target+"Clock.png"); dateClock.MakeTransparent(Color.White);
 			// Only the bare default name is resolved into the Data folder. This rewrites
 			// themeData.backGroundBitmap, so later calls see a full path and skip this step.
 			if (themeData.backGroundBitmap==ThemeData.tdywater) themeData.backGroundBitmap = target+themeData.backGroundBitmap;
 			Bitmap backGround = new Bitmap(themeData.backGroundBitmap);	
+			// These are made after the picture is opened, so a missing picture throws before they exist.
+			Bitmap returner = new Bitmap(FullSize().Width,FullSize().Height);
+			Bitmap flag = new Bitmap(target+"Flag.png"); flag.MakeTransparent(Color.Black);
+			Bitmap critialIcon = new Bitmap(target+"Critial.png"); critialIcon.MakeTransparent(Color.Black);
+			Bitmap voiceIcon = new Bitmap(target+"Voice.png"); voiceIcon.MakeTransparent(Color.Black);
+			Bitmap dateClock = new Bitmap(target+"Clock.png"); dateClock.MakeTransparent(Color.White);
 			Graphics g = Graphics.FromImage(returner);
 			try 
 			{
@@ -153,6 +153,7 @@ namespace NorvaVia.ThemeBuilder
 					g.FillRectangle(new TextureBrush(backGround),dst2);
 					g.DrawImage(backGround,backGroundRect().Left,backGroundRect().Top);
 					g.DrawImage(startMenuBitmap,new RectangleF(0,backGroundRect().Top,startMenuBitmap.Width*Multiplier,startMenuBitmap.Height*Multiplier),new Rectangle(0,0,startMenuBitmap.Width,startMenuBitmap.Height),GraphicsUnit.Pixel);
+					startMenuBitmap.Dispose();
 				}
 			}
 			finally 
@@ -170,6 +171,7 @@ namespace NorvaVia.ThemeBuilder
 		public void ChangeMode(DisplayMode mode)
 		{
 			dispMode = mode;
+			Font oldFont = mainFont;
 			switch (mode)
 			{
 					//InitMode
@@ -180,6 +182,7 @@ namespace NorvaVia.ThemeBuilder
 				case DisplayMode.QVGA_Portrait: backgroundSize = new Size(240,268); barHeight = 26; mainFont = new Font("Microsoft Sans Serif",8,FontStyle.Bold); Multiplier = 1; break;				
 				case DisplayMode.QVGA_Landscape: backgroundSize = new Size(320,188); barHeight = 26; mainFont = new Font("Microsoft Sans Serif",8,FontStyle.Bold); Multiplier = 1; break;				
 			}	
+			if (mainFont != oldFont) oldFont.Dispose();
 		}
 	}
 }
