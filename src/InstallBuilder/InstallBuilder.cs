@@ -245,9 +245,8 @@ namespace NorvaVia.InstallBuilder
 		{
 			get {
 				uint result = (uint)this.Flags;
-				// The Shared bit is dropped first, then the 0x10000000 bit alone is tested, so the
-				// overwrite modes above it don't count.
-				if (result >= (uint)FileEntryType.Shared) result = result - (uint)FileEntryType.Shared;
+				// The 0x10000000 bit alone is tested, so Shared and the overwrite modes above it
+				// don't count.
 				if ((result & (uint)FileEntryType.SelfRegister) != 0) return true;
 				return false;
 			}
