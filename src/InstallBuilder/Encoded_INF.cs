@@ -181,15 +181,15 @@ namespace NorvaVia.InstallBuilder
 				// after the key name.
 				switch (rke.KeyDataType)
 				{
-					case 0x00010001:
+					case (int)RegistryDataType.TYPE_DWORD:
 						rke.Value_DWORD = FileTools.ReadInt32(reader);
 						break;
-					case 0x00000000:
+					case (int)RegistryDataType.TYPE_SZ:
 						// Example: ValueLength 12 with KeyName "Path" (length 4) reads 12 - 4 - 1
 						// = 7 characters.
 						rke.Value_String = FileTools.ReadString(reader,rke.ValueLength-rke.KeyName.Length-1);
 						break;
-					case 0x00001000:
+					case (int)RegistryDataType.TYPE_MULTI_SZ:
 					{
 						ArrayList al = new ArrayList();
 						string s = FileTools.ReadString(reader);
@@ -203,7 +203,7 @@ namespace NorvaVia.InstallBuilder
 						rke.Value_Multi_String = (string[])al.ToArray(typeof(string));
 						break;
 					}
-					case 0x00000001:
+					case (int)RegistryDataType.TYPE_BINARY:
 					{
 						// Binary data uses the same size rule as a string value: ValueLength minus
 						// the key name length minus 1.
@@ -233,13 +233,13 @@ namespace NorvaVia.InstallBuilder
 				FileTools.WriteString(writer,rke.KeyName+"\0",rke.KeyName.Length+1);
 				switch (rke.KeyDataType)
 				{
-					case 0x00010001:
+					case (int)RegistryDataType.TYPE_DWORD:
 						FileTools.WriteInt32(writer,rke.Value_DWORD);
 						break;
-					case 0x00000000:
+					case (int)RegistryDataType.TYPE_SZ:
 						FileTools.WriteString(writer,rke.Value_String+"\0",rke.Value_String.Length+1);
 						break;
-					case 0x00001000:
+					case (int)RegistryDataType.TYPE_MULTI_SZ:
 					{
 						// Value_Multi_String must not be null for this data type, or .Length
 						// throws.
@@ -249,7 +249,7 @@ namespace NorvaVia.InstallBuilder
 						writer.Write('\0');
 						break;
 					}
-					case 0x00000001:
+					case (int)RegistryDataType.TYPE_BINARY:
 					{
 						FileTools.WriteBytes(writer,rke.Value_Binary);
 						break;

@@ -225,14 +225,14 @@ namespace NorvaVia.InstallBuilder
 						// Only one overwrite mode is kept, checked in this order. Substring
 						// matching means "nooverwriteifnewer" also contains "nooverwrite", so it
 						// is checked first.
-						if (flags.IndexOf("noskip")>-1) fileflags = 0x2;
-						else if (flags.IndexOf("nooverwriteifnewer")>-1) fileflags = 0x20000000;
-						else if (flags.IndexOf("nooverwrite")>-1) fileflags = 0x10;
-						else if (flags.IndexOf("overwriteifexists")>-1) fileflags = 0x400;
-						else if (flags.IndexOf("nodatecheck")>-1) fileflags = 0x40000000;
+						if (flags.IndexOf("noskip")>-1) fileflags = (uint)FileEntry.FileEntryType.NoSkip;
+						else if (flags.IndexOf("nooverwriteifnewer")>-1) fileflags = (uint)FileEntry.FileEntryType.NoOverwriteIfNewer;
+						else if (flags.IndexOf("nooverwrite")>-1) fileflags = (uint)FileEntry.FileEntryType.NoOverwrite;
+						else if (flags.IndexOf("overwriteifexists")>-1) fileflags = (uint)FileEntry.FileEntryType.OverwriteIfExists;
+						else if (flags.IndexOf("nodatecheck")>-1) fileflags = (uint)FileEntry.FileEntryType.NoDateCheck;
 						// SelfRegister and Shared are added on top of the overwrite mode.
-						if (flags.IndexOf("selfregister")>-1) fileflags += 0x10000000;
-						if (flags.IndexOf("shared")>-1) fileflags += 0x80000000;
+						if (flags.IndexOf("selfregister")>-1) fileflags += (uint)FileEntry.FileEntryType.SelfRegister;
+						if (flags.IndexOf("shared")>-1) fileflags += (uint)FileEntry.FileEntryType.Shared;
 
 						if (files.Length==0) throw new FileNotFoundException(source + " Not Found!",source);
 						// A fixed DestFile name can't be applied to several wildcard matches.
@@ -432,14 +432,12 @@ namespace NorvaVia.InstallBuilder
 						// Throws when ValueData isn't a valid integer.
 						Value_DWORD = Convert.ToInt32(ValueData);
 							break;
-						// Literal 0 and 1 are used here as the string and binary type codes. If
-						// the KeyDataType values change, these cases stop matching.
-						case 0: //String
+						case (int) KeyDataType._string: //String
 							break;
 						case (int) KeyDataType._multistring: //Multi_String
 							Value_Multi_String = FileTools.String2MultiString(ValueData);
 							break;
-						case 1: //Binary
+						case (int) KeyDataType._binary: //Binary
 							Value_Binary = FileTools.String2ByteArray(ValueData);
 							break;
 					}			
