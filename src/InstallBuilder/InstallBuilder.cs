@@ -203,7 +203,7 @@ namespace NorvaVia.InstallBuilder
 		{
 			get {
 				//default type
-				uint result = (uint)this.Flags;
+				uint result = Flags;
 				// Shared and SelfRegister are stripped, so Type holds only the remaining flags.
 				if (IsShared) result = result - (uint)FileEntryType.Shared;
 				if (IsSelfRegister) result = result - (uint)FileEntryType.SelfRegister;
@@ -221,33 +221,31 @@ namespace NorvaVia.InstallBuilder
 				{
 					result = result + (uint)FileEntryType.SelfRegister; 
 				}
-				Flags = (uint)result;
+				Flags = result;
 			}
 		}
 
 		public bool IsShared 
 		{
 			get {
-				uint result = (uint)this.Flags;
 				// Shared is the top bit, so any value at or above it has that bit set.
-				if (result >= (uint)FileEntryType.Shared) return true;
+				if (Flags >= (uint)FileEntryType.Shared) return true;
 				return false;
 			}
 			set {
 				// Adds or removes the flag only on a state change, so arithmetic cannot carry into
 				// other bits.
-				if (value && !IsShared) Flags = (uint)Flags + (uint)FileEntryType.Shared;
-				else if (!value && IsShared) Flags = (uint)Flags - (uint)FileEntryType.Shared;
+				if (value && !IsShared) Flags = Flags + (uint)FileEntryType.Shared;
+				else if (!value && IsShared) Flags = Flags - (uint)FileEntryType.Shared;
 			}
 		}
 
 		public bool IsSelfRegister
 		{
 			get {
-				uint result = (uint)this.Flags;
 				// The 0x10000000 bit alone is tested, so Shared and the overwrite modes above it
 				// don't count.
-				if ((result & (uint)FileEntryType.SelfRegister) != 0) return true;
+				if ((Flags & (uint)FileEntryType.SelfRegister) != 0) return true;
 				return false;
 			}
 			set {

@@ -211,7 +211,7 @@ namespace NorvaVia.InstallBuilder
         /// </summary>
         public string KeyString(short item)
         {
-            if (item == (short)0x0000) return "";
+            if (item == 0x0000) return "";
             StringEntry tmp = ID(item);
             if (tmp != null)
                 return tmp.Value;

@@ -17,7 +17,7 @@ namespace NorvaVia.ThemeBuilder
 		public DisplayMode dispMode;
 
 		// Have to run as function
-		private float centreY(Graphics g) { return (float)(barHeight-g.MeasureString("Start",mainFont).Height)/2; }
+		private float centreY(Graphics g) { return (barHeight-g.MeasureString("Start",mainFont).Height)/2; }
 
 		// Variables
 		private Size backgroundSize = new Size(320,294);

@@ -112,7 +112,6 @@ namespace NorvaVia.InstallBuilder.Reader
 		public void WriteXML(string path)
 		{
 			FileStream writefile = new FileStream(path, FileMode.Create);
-			XmlWriterSettings XMLsettings = new XmlWriterSettings();
 			// UTF8Encoding(false) leaves out the byte order mark.
 			XmlTextWriter xtw = new XmlTextWriter(writefile, new UTF8Encoding(false));
 			XmlProject writer = new XmlProject(InstallData.Data);
